@@ -29,6 +29,20 @@ public class UsbX : IDisposable
         // The driver's status code is returned unchanged rather than turned into an exception.
         return Module.SI_SetTimeouts(readTimeout, writeTimeout);
     }
+    public unsafe uint GetNumDevices()
+    {
+        uint n = 0;
+        Module.SI_GetNumDevices(&n);
+        return n;
+    }
+    public unsafe UsbXDevice Open(uint index)
+    {
+        void* handle = null;
+        int status = Module.SI_Open(index, &handle);
+        if (status != 0)
+            throw new ApplicationException("SI_Open failed with status: " + status);
+        return new UsbXDevice(handle);
+    }
     public void __dtor()
     {
         GC.SuppressFinalize(this);

@@ -16,7 +16,7 @@ namespace nrf24l01ec
 		private ShockBurst shockBurst_;
 		private RFParameters rfParameters_;
 		private PipeConfig[] pipesConfig_ = new PipeConfig[6];
-		private byte[] channelTable_ = new byte[128];
+		private byte[] channelTable_ = new byte[16];
 
 		private bool primTx_;
 		private bool useTimer_;
@@ -61,6 +61,16 @@ namespace nrf24l01ec
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+		}
+
+		public CommMode(ref Fox fox)
+		{
+			InitializeComponent();
+			fox_ = fox;
+			deviceNum_ = fox_.GetDeviceInt();
+			for (int i = 0; i < 6; i++)
+				pipesConfig_[i] = new PipeConfig(i);
+			SetDefaults();
 		}
 
 		/// <summary>
@@ -387,7 +397,7 @@ namespace nrf24l01ec
 			lnaHCurr_ = configCommMode.Read("LNA HCURR", true);
 			rfFrequency_ = configCommMode.Read("RF Frequency", 2400);
 			rfPower_ = configCommMode.Read("RF Power", 0);
-			// One key per channel table entry, "Channel 0" to "Channel 127". The byte cast keeps
+			// One key per channel table entry, "Channel 0" to "Channel 15". The byte cast keeps
 			// only the low 8 bits of the stored value.
 			for (int i = 0; i < channelTable_.Length; ++i)
 			{
