@@ -243,7 +243,12 @@ static void Command(Board *b, const uint8_t *f, uint32_t n)
 	case 0x0B: PowerOn(b); return;
 	case 0x0C: Reply1(b, b->flash[sizeof b->flash - 1]); return;
 	case 0x0D: b->spiSelect = f[1]; break;
-	case 0x0F: case 0x10: b->sweep[0] = f[0] - 0x0E; b->sweep[1] = f[1]; b->sweep[2] = f[2]; break;
+	case 0x0F: case 0x10:
+		// A sweep starts from the low channel, transmitting (0x0F) or receiving (0x10).
+		b->sweep[0] = f[0] - 0x0E; b->sweep[1] = f[1]; b->sweep[2] = f[2];
+		c->reg[RF_CH][0] = f[2] & 0x7F;
+		c->reg[CONFIG][0] = (c->reg[CONFIG][0] & 0xFE) | (f[0] == 0x10);
+		break;
 	case 0x11: b->sweep[0] = 0; break;
 	case 0x12: b->useButtons = f[1]; b->timer = f[2]; break;
 	case 0x13: Reply1(b, b->useButtons); Reply1(b, b->timer); return;
