@@ -56,11 +56,15 @@ static void PowerOn(Board *b)
 	memset(c->reg[RX_ADDR_P1], 0xC2, 5);
 	for (int p = 2; p < 6; p++) c->reg[RX_ADDR_P0 + p][0] = 0xC1 + p;
 	memset(c->reg[TX_ADDR], 0xE7, 5);
+	// The board's firmware starts the chip with 32-byte payloads on every pipe.
+	for (int p = 0; p < 6; p++) c->reg[RX_PW_P0 + p][0] = 32;
 	c->csn = 1;
 	b->queued = 0;
 	memset(b->channelTable, 0, sizeof b->channelTable);
 	memset(b->pipeAgility, 0, sizeof b->pipeAgility);
-	b->freqAgility = b->useButtons = b->timer = b->txPayloadLen = 0;
+	b->freqAgility = b->useButtons = b->timer = 0;
+	b->txPayloadLen = 32;
+	memset(b->txPayload, 0, sizeof b->txPayload);
 	b->spiSelect = b->testMode = b->linked = 0;
 	memset(b->sweep, 0, sizeof b->sweep);
 	memset(b->leds, 0, sizeof b->leds);

@@ -67,15 +67,14 @@ namespace nrf24l01ec.Tests
 			Assert.Equal(7, n);
 			Assert.Equal(2, fox.ReadCommModeStatus());
 			Assert.Equal(0u, fox.ReadRxData(new byte[256]));
+			Assert.Equal(0xFF, fox.ReadLockByte());
+			fox.Reset();
+			fox = Boards.Open(1);
+			Assert.Equal(32, fox.ReadTxPayload(payload));
 			byte e = 9, ch = 9;
 			uint t = 9;
 			fox.ReadLinkStatus(ref e, ref ch, ref t);
 			Assert.Equal(0, e);
-			Assert.Equal(0xFF, fox.ReadLockByte());
-			fox.Reset();
-			fox = Boards.Open(1);
-			fox.ReadTxPayload(payload);
-			Assert.Equal(0, fox.ReadTxPayload(payload));
 		}
 
 		[Fact]
