@@ -42,7 +42,7 @@ namespace nrf24l01ec.Tests
 		}
 
 		/// <summary>
-		/// Runs answer on the first open form of type T, from a timer ticking inside the modal loop
+		/// Runs answer on the first open modal form of type T, from a timer ticking inside the modal loop
 		/// that the action starts.
 		/// </summary>
 		public static void Answer<T>(Action action, Action<T> answer) where T : Form
@@ -53,7 +53,7 @@ namespace nrf24l01ec.Tests
 			{
 				foreach (Form form in Application.OpenForms)
 				{
-					if (form is T)
+					if (form is T && form.Modal)
 					{
 						timer.Stop();
 						answer((T)form);
