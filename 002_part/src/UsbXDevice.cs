@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Wraps one device handle; the handle is never closed here, so closing it stays with the caller.
+/// Wraps one device handle; only Close closes it, Dispose leaves it open.
 /// </summary>
 public class UsbXDevice : IDisposable
 {
