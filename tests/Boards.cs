@@ -9,9 +9,7 @@ namespace nrf24l01ec.Tests
 	{
 		public static UsbXDevice Device(uint index)
 		{
-			UsbXDevice device = new UsbX().Open(index);
-			device.SetDeviceInt((int)index + 1);
-			return device;
+			return Program.OpenDevices()[index];
 		}
 
 		public static Fox Open(uint index)

@@ -8,14 +8,7 @@ namespace nrf24l01ec.Tests
 	{
 		static MainWindow Start()
 		{
-			UsbX usbx = new UsbX();
-			UsbXDevice[] devices = new UsbXDevice[usbx.GetNumDevices()];
-			for (uint i = 0; i < devices.Length; i++)
-			{
-				devices[i] = usbx.Open(i);
-				devices[i].SetDeviceInt((int)i + 1);
-			}
-			return new MainWindow(devices);
+			return new MainWindow(Program.OpenDevices());
 		}
 
 		[Fact]

@@ -11,21 +11,29 @@ namespace nrf24l01ec
 		[STAThread]
 		public static void Main()
 		{
-			UsbX usbx = new UsbX();
-			usbx.SetTimeouts(1000, 1000);
-			uint numDevices = usbx.GetNumDevices();
-			if (numDevices == 0)
+			UsbXDevice[] devices = OpenDevices();
+			if (devices.Length == 0)
 			{
 				MessageBox.Show("No evaluation board was found. Please connect a board and start the program again.", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return;
 			}
-			UsbXDevice[] devices = new UsbXDevice[numDevices];
-			for (uint i = 0; i < numDevices; i++)
+			Application.Run(new MainWindow(devices));
+		}
+
+		/// <summary>
+		/// Opens every board the driver reports, numbered from 1 in the driver's order.
+		/// </summary>
+		public static UsbXDevice[] OpenDevices()
+		{
+			UsbX usbx = new UsbX();
+			usbx.SetTimeouts(1000, 1000);
+			UsbXDevice[] devices = new UsbXDevice[usbx.GetNumDevices()];
+			for (uint i = 0; i < devices.Length; i++)
 			{
 				devices[i] = usbx.Open(i);
 				devices[i].SetDeviceInt((int)i + 1);
 			}
-			Application.Run(new MainWindow(devices));
+			return devices;
 		}
 	}
 }
