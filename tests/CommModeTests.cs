@@ -91,6 +91,26 @@ namespace nrf24l01ec.Tests
 		}
 
 		[Fact]
+		public void AgilitySetOnTheFirstTabIsClearedOnTheOtherPipes()
+		{
+			PipeConfig[] pipes = new PipeConfig[6];
+			for (int i = 0; i < 6; i++)
+			{
+				pipes[i] = new PipeConfig(i);
+				pipes[i].isEnabled = i == 1 || i == 2;
+				pipes[i].agilityEnabled = i == 2;
+			}
+			ApplicationLayer app = new ApplicationLayer(false, pipes, 1);
+			app.SetFrequencyAgility(true);
+			app.Show();
+			PipeAgility[] agility = Array.ConvertAll(Ui.Get<object[]>(app, "pipeAgilityForms_"), o => (PipeAgility)o);
+			agility[1].SetAgilityEnabled(true);
+			Ui.Get<TabControl>(app, "tabControl1").SelectedIndex = 1;
+			Assert.False(agility[2].GetAgilityEnabled());
+			app.Close();
+		}
+
+		[Fact]
 		public void LinkEngineShockBurstAndRFParametersValuesReturn()
 		{
 			CommMode commMode = Open(fox_);
@@ -140,6 +160,39 @@ namespace nrf24l01ec.Tests
 		}
 
 		[Fact]
+		public void ShockBurstKeepsTheValuesOfEmptiedOrBadBoxes()
+		{
+			CommMode commMode = Open(fox_);
+			Ui.Set(commMode, "primTx_", true);
+			PipeConfig[] pipes = Ui.Get<PipeConfig[]>(commMode, "pipesConfig_");
+			pipes[0].useString = false;
+			pipes[0].payload[0] = 0x42;
+			pipes[0].payload[1] = 0x43;
+			pipes[0].address[0] = 0xA5;
+			Ui.Click(commMode, "btnShockBurst");
+			ShockBurst shockBurst = Ui.Get<ShockBurst>(commMode, "shockBurst_");
+			ShockBurstPage page = (ShockBurstPage)Ui.Get<object[]>(shockBurst, "shockBurstTabs_")[0];
+			Ui.Get<TextBox[]>(page, "payloadBytes")[0].Text = "";
+			Ui.Get<TextBox[]>(page, "payloadBytes")[1].Text = "zz";
+			Ui.Get<TextBox>(page, "ADDR0").Text = "";
+			shockBurst.Close();
+			Assert.Equal(new byte[] { 0x42, 0x43, 0xA5 }, new[] { pipes[0].payload[0], pipes[0].payload[1], pipes[0].address[0] });
+			Ui.Pump(600);
+
+			Ui.Click(commMode, "btnShockBurst");
+			shockBurst = Ui.Get<ShockBurst>(commMode, "shockBurst_");
+			page = (ShockBurstPage)Ui.Get<object[]>(shockBurst, "shockBurstTabs_")[0];
+			TextBox txtBytes = Ui.Get<TextBox>(page, "txtBytes");
+			txtBytes.Text = "";
+			Ui.Get<RadioButton>(page, "radioString").Checked = true;
+			Assert.Equal("Please enter 1 to 32 characters", Ui.Get<ErrorProvider>(page, "errorProvider1").GetError(txtBytes));
+			shockBurst.Close();
+			Assert.True(pipes[0].useString);
+			Assert.Equal(0x42, pipes[0].payload[0]);
+			commMode.Close();
+		}
+
+		[Fact]
 		public void ConfigurationRoundTrip()
 		{
 			CommMode commMode = Open(fox_);
@@ -165,6 +218,16 @@ namespace nrf24l01ec.Tests
 			Assert.Equal(0x5A, pipes[4].address[0]);
 			Assert.Equal(0x77, pipes[0].payload[31]);
 			Assert.False(pipes[5].isEnabled);
+
+			// Every configuration deleted and saved: the stored index is past the list.
+			foreach (ListViewItem item in configView.Items)
+				item.Selected = true;
+			Ui.Click(commMode, "btnDelConfig");
+			Ui.Click(commMode, "btnSaveConfig");
+			commMode.Close();
+			commMode = Open(fox_);
+			Assert.Empty(Ui.Get<ConfigView>(commMode, "configView").Items);
+			Assert.False(commMode.IsDisposed);
 			commMode.Close();
 		}
 

@@ -47,7 +47,7 @@ namespace nrf24l01ec.Tests
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "fw" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
-			WriteHex(Path.Combine(folder, "nrf24l01fw-h.hex"), upperLen, 0x2200);
+			WriteHex(Path.Combine(folder, "nrf24l01fw-h.hex"), upperLen, 0x2000);
 			WriteHex(Path.Combine(folder, "nrf24l01fw-l.hex"), 6000, 0x0200);
 			return folder;
 		}
@@ -66,22 +66,29 @@ namespace nrf24l01ec.Tests
 			return flash;
 		}
 
-		DialogResult Upgrade(string folder, Action<Form> answer)
+		DialogResult Upgrade(string folder, Action<Form> answer, string retryFolder = null)
 		{
 			FWUpgrade dlg = new FWUpgrade(ref fox_);
 			dlg.Show();
 			Ui.Get<TextBox>(dlg, "txtFirmwareLocation").Text = folder;
 			if (answer == null)
-				Ui.Call(dlg, "btnUpgrade_Click", null, EventArgs.Empty);
+				Ui.Click(dlg, "btnUpgrade");
 			else
-				Ui.Answer<Form>(() => Ui.Call(dlg, "btnUpgrade_Click", null, EventArgs.Empty), answer);
+				Ui.Answer<Form>(() => Ui.Click(dlg, "btnUpgrade"), answer);
+			if (retryFolder != null)
+			{
+				Ui.Get<TextBox>(dlg, "txtFirmwareLocation").Text = retryFolder;
+				Ui.Click(dlg, "btnUpgrade");
+			}
 			DialogResult result = dlg.DialogResult;
 			dlg.Close();
 			return result;
 		}
 
-		[Fact]
-		public void UpgradeProgramsTheHalfNotInUseThenPageZero()
+		/// <summary>
+		/// Points page 0's reset jump at the lower half, as a board running lower code has it.
+		/// </summary>
+		void RunLowerCode()
 		{
 			fox_.ReadFlashPage(0);
 			byte[] page0 = new byte[32];
@@ -89,15 +96,22 @@ namespace nrf24l01ec.Tests
 			page0[1] = 0x02;
 			fox_.WriteFlashBufferBlock(0, page0);
 			fox_.WriteFlashPage(0);
+		}
+
+		[Fact]
+		public void UpgradeProgramsTheHalfNotInUseThenPageZero()
+		{
+			RunLowerCode();
 			string folder = Folder(0x2000 + 5200);
 			Assert.Equal(DialogResult.OK, Upgrade(folder, null));
 			byte[] upper = ReadFlash(0x2000, 5200);
 			for (int i = 0; i < 5200; i++)
-				Assert.Equal(Byte(0x2000 + i, 0x2200), upper[i]);
-			Assert.Equal(new byte[] { 0x02, 0x22, 0x00 }, new ArraySegment<byte>(ReadFlash(0, 32), 0, 3));
+				Assert.Equal(Byte(0x2000 + i, 0x2000), upper[i]);
+			Assert.Equal(new byte[] { 0x02, 0x20, 0x00 }, new ArraySegment<byte>(ReadFlash(0, 32), 0, 3));
 			Assert.Equal(folder, new Settings().Get("Settings", "FirmwareLocation", ""));
 
-			// The board now runs the upper half, so the next upgrade takes the lower file.
+			// The board now runs the upper half (a reset jump to 0x2000), so the next upgrade takes the
+			// lower file.
 			Assert.Equal(DialogResult.OK, Upgrade(folder, null));
 			Assert.Equal(Byte(0x300, 0x200), ReadFlash(0x200, 512)[0x100]);
 			Assert.Equal(0x02, ReadFlash(0, 32)[1]);
@@ -108,7 +122,9 @@ namespace nrf24l01ec.Tests
 		{
 			string shown = null;
 			string folder = Folder(0x2000 + 100);
-			Assert.NotEqual(DialogResult.OK, Upgrade(folder, form => { shown = MessageText(form); form.Close(); }));
+			RunLowerCode();
+			// The refusal leaves the dialog open, so the user can pick another folder and go on.
+			Assert.Equal(DialogResult.OK, Upgrade(folder, form => { shown = MessageText(form); form.Close(); }, Folder(0x2000 + 5200)));
 			Assert.Contains("No valid hex file found at the specified location", shown);
 			File.Delete(Path.Combine(folder, "nrf24l01fw-h.hex"));
 			File.Delete(Path.Combine(folder, "nrf24l01fw-l.hex"));

@@ -128,6 +128,16 @@ namespace nrf24l01ec.Tests
 			Assert.Equal(2444, chip_.ReadRfFrequency());
 			Assert.Equal(2, chip_.ReadConfig() & 2);
 			Assert.Equal(1, new Configuration("TestMode_conf").Read("DoNotShowAgain", 0));
+
+			// Every configuration deleted and saved: the stored index is past the list.
+			foreach (ListViewItem item in configView.Items)
+				item.Selected = true;
+			Ui.Click(testMode, "btnDelConfig");
+			Ui.Click(testMode, "btnSaveConfig");
+			testMode.Close();
+			testMode = Open();
+			Assert.Empty(Ui.Get<ConfigView>(testMode, "configView").Items);
+			Assert.False(testMode.IsDisposed);
 			testMode.Close();
 		}
 

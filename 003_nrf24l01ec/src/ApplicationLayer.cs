@@ -45,7 +45,8 @@ namespace nrf24l01ec
 
 			SetPipesConfig(pipeConfig_,true);
 			chkPrimTx.Checked = isPrimTx;
-			tabIndex_ = tabControl1.SelectedIndex;
+			// The first tab shows the lowest enabled pipe, and tabIndex_ holds a pipe number.
+			tabIndex_ = Array.FindIndex(pipeAgilityForms_, form => form != null);
 
 			// Setting Checked raises CheckedChanged only when the value changes, so the layout is
 			// applied here as well.

@@ -507,7 +507,9 @@ namespace nrf24l01ec
 				configView.Items.Add(s2, 0);
 			}
 			j = configCommMode.Read("SelectedConfig", 0);
-			configView.Items[j].Selected = true;
+			// A save with none selected keeps an older index, which may lie past the list's end.
+			if (j < configView.Items.Count)
+				configView.Items[j].Selected = true;
 			configView.Select();
 		}
 

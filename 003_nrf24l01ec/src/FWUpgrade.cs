@@ -28,6 +28,7 @@ namespace nrf24l01ec
 
 		private const Int32 MF_BYPOSITION = 0x400;
 		private const Int32 MF_GRAYED = 0x1;
+		private const Int32 MF_ENABLED = 0x0;
 
 		private Fox fox_;
 
@@ -235,14 +236,15 @@ namespace nrf24l01ec
 		//==========================================================================================
 		private bool IsFirmwareLocationUpper()
 		{
-			// Byte 1 of page 0 above 0x20 is taken to mean the running code is in the upper half.
+			// Byte 1 of page 0 of 0x20 or more (a reset jump to 0x2000 or above) is taken to mean the
+			// running code is in the upper half.
 			// This is why page 0 is written last.
 			byte[] buf = new byte[64];
 			fox_.ReadFlashPage(0);
 			// The pause lets the board load the page before its buffer is fetched.
 			Thread.Sleep(100);
 			fox_.ReadFlashBufferBlock(0, buf);
-			if(buf[1] > 0x20)
+			if(buf[1] >= 0x20)
 				return(true);
 			return(false);
 		}
@@ -428,6 +430,11 @@ namespace nrf24l01ec
 				if(!CheckHexBuf(hexBuf, hadr, bUpper))
 				{
 					MessageBox.Show("No valid hex file found at the specified location");
+					// The dialog stays open for another try, so it is unlocked again.
+					btnBrowse.Enabled = true;
+					btnUpgrade.Enabled = true;
+					EnableMenuItem(hMenu, menuItemCount-1, MF_BYPOSITION | MF_ENABLED);
+					this.Cursor = oldCursor;
 					return;
 				}
 				fox_.ReadLockByte();

@@ -35,6 +35,8 @@ namespace nrf24l01ec
 				lblRetranDelay.Hide();
 				lblAutoretransmit.Hide();
 				udRetranCounter.Hide();
+				// The pipe starts unchecked, and a pipe left disabled fires no CheckedChanged.
+				chkAutoAck.Enabled = false;
 			}
 			else
 			{

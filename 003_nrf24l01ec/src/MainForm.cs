@@ -232,6 +232,10 @@ namespace nrf24l01ec
 				System.Windows.Forms.MessageBox.Show(this, "Firmware upgrade failed. Please exit this program, cycle\nthe power on the evaluation board and try again.", "IMPORTANT", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				dlg.Dispose();
 			}
+			else
+			{
+				dlg.Dispose();
+			}
 		}
 
 		public uint FirmwareVersion()

@@ -32,18 +32,21 @@ namespace nrf24l01ec {
 		public void Save(string sectionKey, string entry, string val) {
 			RegistryKey rk = GetSectionKey(sectionKey, true);
 			rk.SetValue(entry, val);
+			rk.Close();
 		}
 
 		public void Save(string sectionKey, string entry, int val) {
 			RegistryKey rk = GetSectionKey(sectionKey, true);
 			int intVal = (int) val;
 			rk.SetValue(entry, intVal);
+			rk.Close();
 		}
 
 		public void Save(string sectionKey, string entry, byte val) {
 			RegistryKey rk = GetSectionKey(sectionKey, true);
 			int intVal = (int) val;
 			rk.SetValue(entry, intVal);
+			rk.Close();
 		}
 
 		/// <summary>
@@ -59,11 +62,13 @@ namespace nrf24l01ec {
 				intVal = 0;
 			}
 			rk.SetValue(entry, intVal);
+			rk.Close();
 		}
 
 		public string Get(string sectionKey, string entry, string defaultValue) {
 			RegistryKey rk = GetSectionKey(sectionKey);			
 			string val = (string) rk.GetValue(entry, defaultValue);
+			rk.Close();
 			return(val);
 		}
 
@@ -74,6 +79,7 @@ namespace nrf24l01ec {
 		public int Get(string sectionKey, string entry, int defaultValue) {
 			RegistryKey rk = GetSectionKey(sectionKey);			
 			int val = (int) rk.GetValue(entry, defaultValue);
+			rk.Close();
 			return(val);
 		}
 
@@ -85,6 +91,7 @@ namespace nrf24l01ec {
 			RegistryKey rk = GetSectionKey(sectionKey);	
 			int intVal = (int) defaultValue;			
 			object obj = rk.GetValue(entry, intVal);
+			rk.Close();
 			intVal = (int)obj;
 			return((byte)intVal);
 		}
@@ -102,6 +109,7 @@ namespace nrf24l01ec {
 			}
 			RegistryKey rk = GetSectionKey(sectionKey);			
 			int res = (int) rk.GetValue(entry, intDefaultVal);
+			rk.Close();
 			bool retVal;
 			if(res == 0) 
 				retVal = false;

@@ -527,7 +527,8 @@ namespace nrf24l01ec
 				}
 				txtBytes.Show();
 				pgmUpdate_ = true;
-				udNumBytes.Value = (decimal)(txtBytes.Text.Length);
+				// Takes the string's length only when it lies in 1 to 32; else it flags the box.
+				txtBytes_TextChanged(txtBytes, EventArgs.Empty);
 				udNumBytes.Enabled = false;
 				pgmUpdate_ = false;
 			}
@@ -612,13 +613,13 @@ namespace nrf24l01ec
 		}
 		public void GetAddress(byte[] addr)
 		{
-			// Convert.ToByte throws on empty or non-hex text. Entries of addr above the width are
-			// left unchanged.
-			addr[0] = Convert.ToByte(ADDR0.Text, 16);
-			addr[1] = Convert.ToByte(ADDR1.Text, 16);
-			addr[2] = Convert.ToByte(ADDR2.Text, 16);
-			if(udAW.Value >3) addr[3] = Convert.ToByte(ADDR3.Text, 16);
-			if(udAW.Value >4) addr[4] = Convert.ToByte(ADDR4.Text, 16);
+			// An empty or non-hex box is flagged and leaves its entry unchanged. Entries of addr
+			// above the width are left unchanged.
+			addr[0] = ValidateHexByteBox(ADDR0, addr[0]);
+			addr[1] = ValidateHexByteBox(ADDR1, addr[1]);
+			addr[2] = ValidateHexByteBox(ADDR2, addr[2]);
+			if(udAW.Value >3) addr[3] = ValidateHexByteBox(ADDR3, addr[3]);
+			if(udAW.Value >4) addr[4] = ValidateHexByteBox(ADDR4, addr[4]);
 		}
 		public void SetAddress(byte[] addr, bool setByte0, int aw)
 		{
@@ -638,13 +639,15 @@ namespace nrf24l01ec
 			if(useString_)
 			{
 				String s = txtBytes.Text;
-				// Each char keeps only its low 8 bits. For example, 'é' (U+00E9) becomes 0xE9.
-				for(int i=0; i<len; i++) payload[i] = (byte)s[i];
+				// Each char keeps only its low 8 bits. For example, 'é' (U+00E9) becomes 0xE9. A string
+				// shorter than len, such as an emptied box, leaves the rest of payload unchanged.
+				for(int i=0; i<len && i<s.Length; i++) payload[i] = (byte)s[i];
 			}
 			else
 			{
+				// An empty or invalid box is flagged and leaves its byte unchanged.
 				for(int i=0; i<len; i++)
-					payload[i] = Convert.ToByte(payloadBytes[i].Text, 16);
+					payload[i] = ValidateHexByteBox(payloadBytes[i], payload[i]);
 			}
 		}
 		public void SetPayload(byte[] payload, int len, bool useString)

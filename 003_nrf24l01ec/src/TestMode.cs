@@ -873,8 +873,10 @@ public class TestMode : System.Windows.Forms.Form
 		}
 
 		int selected = conf.Read( "SelectedConfig", 0 );
-		// The stored index must be below the number of entries, or this lookup throws.
-		configView.Items[selected].Selected = true;
+		// A save with none selected keeps an older index, which may lie past the list's end.
+		if( selected < configView.Items.Count ){
+			configView.Items[selected].Selected = true;
+		}
 		configView.Select();
 	}
 
@@ -949,6 +951,7 @@ public class TestMode : System.Windows.Forms.Form
 			bInit_ = false;
 		}
 		catch( Exception ex ){
+			bInit_ = false;
 			MessageBox.Show( this.Parent, ex.Message, "ERROR", 
 				MessageBoxButtons.OK, MessageBoxIcon.Stop );
 		}
