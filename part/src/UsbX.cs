@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 
 public class UsbX : IDisposable
@@ -13,7 +12,7 @@ public class UsbX : IDisposable
         Dispose(true); 
     }
     
-    public void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    public void Dispose(bool disposing)
     {
         if (disposing) 
         {
@@ -27,18 +26,18 @@ public class UsbX : IDisposable
     public int SetTimeouts(uint readTimeout, uint writeTimeout)
     {
         // The driver's status code is returned unchanged rather than turned into an exception.
-        return Module.SI_SetTimeouts(readTimeout, writeTimeout);
+        return SiUSBXp.SI_SetTimeouts(readTimeout, writeTimeout);
     }
     public unsafe uint GetNumDevices()
     {
         uint n = 0;
-        Module.SI_GetNumDevices(&n);
+        SiUSBXp.SI_GetNumDevices(&n);
         return n;
     }
     public unsafe UsbXDevice Open(uint index)
     {
         void* handle = null;
-        int status = Module.SI_Open(index, &handle);
+        int status = SiUSBXp.SI_Open(index, &handle);
         if (status != 0)
             throw new ApplicationException("SI_Open failed with status: " + status);
         return new UsbXDevice(handle);

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Wraps one device handle; only Close closes it, Dispose leaves it open.
@@ -21,7 +20,7 @@ public class UsbXDevice : IDisposable
         Dispose(true); 
     }
     
-    public void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    public void Dispose(bool disposing)
     {
         if (disposing) 
         {
@@ -40,11 +39,11 @@ public class UsbXDevice : IDisposable
     /// <summary>
     /// Both flush flags are passed as zero; the driver's status code is returned unchanged.
     /// </summary>
-    public unsafe int FlushBuffers() { return Module.SI_FlushBuffers(hUSBDevice_, 0, 0); }
-    public unsafe int Write(byte[] buf, uint n, out uint written) { fixed (byte* p = buf) fixed (uint* w = &written) { return Module.SI_Write(hUSBDevice_, p, n, w); } }
-    public unsafe int Read(byte[] buf, uint n, out uint read) { fixed (byte* p = buf) fixed (uint* r = &read) { return Module.SI_Read(hUSBDevice_, p, n, r); } }
-    public unsafe int CheckRXQueue(out uint queued, out uint status) { fixed (uint* q = &queued) fixed (uint* s = &status) { return Module.SI_CheckRXQueue(hUSBDevice_, q, s); } }
-    public unsafe int Close() { fixed (void** h = &hUSBDevice_) { return Module.SI_Close(h); } }
+    public unsafe int FlushBuffers() { return SiUSBXp.SI_FlushBuffers(hUSBDevice_, 0, 0); }
+    public unsafe int Write(byte[] buf, uint n, out uint written) { fixed (byte* p = buf) fixed (uint* w = &written) { return SiUSBXp.SI_Write(hUSBDevice_, p, n, w); } }
+    public unsafe int Read(byte[] buf, uint n, out uint read) { fixed (byte* p = buf) fixed (uint* r = &read) { return SiUSBXp.SI_Read(hUSBDevice_, p, n, r); } }
+    public unsafe int CheckRXQueue(out uint queued, out uint status) { fixed (uint* q = &queued) fixed (uint* s = &status) { return SiUSBXp.SI_CheckRXQueue(hUSBDevice_, q, s); } }
+    public unsafe int Close() { fixed (void** h = &hUSBDevice_) { return SiUSBXp.SI_Close(h); } }
    
     public void __dtor()
     {
