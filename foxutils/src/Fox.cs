@@ -647,7 +647,7 @@ namespace foxutils
         nBytes2_ = 0;
         // The wait count is l + 1 to match the read below, so for l = 255 it waits for 256 queued
         // bytes within the same one-second limit.
-        WaitRx((UInt32)l + 1);
+        WaitRx(l + 1);
         status = usbxDevice_.Read(rxBuf, l + 1, out nBytes2_);
         if (status != 0)
           throw new ApplicationException(GetStatus(status));

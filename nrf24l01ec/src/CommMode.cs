@@ -412,7 +412,7 @@ namespace nrf24l01ec
 					s1 = "ADDR" + pipe.ToString() + "_" + byteNum.ToString();
 					// The current in-memory address byte is the default, so a missing key leaves
 					// that byte unchanged.
-					pipesConfig_[pipe].address[byteNum] = (byte)configCommMode.Read(s1, (int)pipesConfig_[pipe].address[byteNum]);
+					pipesConfig_[pipe].address[byteNum] = (byte)configCommMode.Read(s1, pipesConfig_[pipe].address[byteNum]);
 				}
 				s1 = "Agility" + pipe.ToString();
 				pipesConfig_[pipe].agilityEnabled = configCommMode.Read(s1, true);
@@ -448,45 +448,45 @@ namespace nrf24l01ec
 			
 			configCommMode.Write("Primary TX", primTx_);
 			configCommMode.Write("Use Timer", useTimer_);
-			configCommMode.Write("Timer Value", (int)timerValue_);
+			configCommMode.Write("Timer Value", timerValue_);
 			configCommMode.Write("Hardware SPI", useHardwareSPI_);
 			configCommMode.Write("LNA HCURR", lnaHCurr_);
 			configCommMode.Write("RF Frequency", rfFrequency_);
-			configCommMode.Write("RF Power", (int)rfPower_);
+			configCommMode.Write("RF Power", rfPower_);
 			for (int i = 0; i < channelTable_.Length; ++i)
 			{
 				s2 = "Channel " + i.ToString();
-				configCommMode.Write(s2, (int)channelTable_[i]);
+				configCommMode.Write(s2, channelTable_[i]);
 			}
 			for (int pipe = 0; pipe < 6; ++pipe)
 			{
 				for (int byteNum = 0; byteNum < 5; ++byteNum)
 				{
 					s1 = "ADDR" + pipe.ToString() + "_" + byteNum.ToString();
-					configCommMode.Write(s1, (int)pipesConfig_[pipe].address[byteNum]);
+					configCommMode.Write(s1, pipesConfig_[pipe].address[byteNum]);
 				}
 				s1 = "Agility" + pipe.ToString();
 				configCommMode.Write(s1, pipesConfig_[pipe].agilityEnabled);
 				s1 = "Agility timer" + pipe.ToString();
-				configCommMode.Write(s1, (int)pipesConfig_[pipe].agilityTimer);
+				configCommMode.Write(s1, pipesConfig_[pipe].agilityTimer);
 				s1 = "Autoack" + pipe.ToString();
 				configCommMode.Write(s1, pipesConfig_[pipe].autoAckEnabled);
 				s1 = "Enable pipe" + pipe.ToString();
 				configCommMode.Write(s1, pipesConfig_[pipe].isEnabled);
 				s1 = "RX Payload Length" + pipe.ToString();
-				configCommMode.Write(s1, (int)pipesConfig_[pipe].rxPayloadLen);
+				configCommMode.Write(s1, pipesConfig_[pipe].rxPayloadLen);
 			}
 			configCommMode.Write("CRC16Bits", pipesConfig_[0].crc16Bits);
 			configCommMode.Write("Enable CRC", pipesConfig_[0].crcEnabled);
-			configCommMode.Write("TX Payload Length", (int)pipesConfig_[0].txPayloadLen);
-			configCommMode.Write("Retransmit Counter", (int)pipesConfig_[0].retranCounter);
-			configCommMode.Write("Retransmit Delay", (int)pipesConfig_[0].retranDelay);
-			configCommMode.Write("Address width", (int)pipesConfig_[0].addressWidth);
+			configCommMode.Write("TX Payload Length", pipesConfig_[0].txPayloadLen);
+			configCommMode.Write("Retransmit Counter", pipesConfig_[0].retranCounter);
+			configCommMode.Write("Retransmit Delay", pipesConfig_[0].retranDelay);
+			configCommMode.Write("Address width", pipesConfig_[0].addressWidth);
 			configCommMode.Write("Frequency Agility", freqAgility_);
 			for (int i = 0; i < 32; ++i)
 			{
 				s1 = "Payload Byte" + i.ToString();
-				configCommMode.Write(s1, (int)pipesConfig_[0].payload[i]);
+				configCommMode.Write(s1, pipesConfig_[0].payload[i]);
 			}
 			configCommMode.Write("Ignore Events", chkIgnoreEvents.Checked);
 		}

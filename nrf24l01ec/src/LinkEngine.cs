@@ -112,7 +112,7 @@ namespace nrf24l01ec
 				linkTab.SetAutoAckEnabled(pipesConfig[i].autoAckEnabled);
 				linkTab.SetRetransmitCounter(pipesConfig[i].retranCounter);
 				// Delay code n maps to (n + 1) * 250 µs, so 0 gives 250 and 15 gives 4000.
-				linkTab.SetRetransmitDelay((uint)250 * (1u + pipesConfig[i].retranDelay));
+				linkTab.SetRetransmitDelay(250 * (1u + pipesConfig[i].retranDelay));
 			}
 		}
 

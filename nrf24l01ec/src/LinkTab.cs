@@ -265,7 +265,6 @@ namespace nrf24l01ec
 		//==========================================================================================
 		private void udRetranCounter_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			int val = (int)udRetranCounter.Value;
 		}
 
 		//==========================================================================================
@@ -288,7 +287,6 @@ namespace nrf24l01ec
 		//==========================================================================================
 		private void udRetranDelay_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			int val = (int)udRetranDelay.Value;
 		}
 	}
 }

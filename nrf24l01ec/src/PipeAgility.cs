@@ -173,7 +173,6 @@ namespace nrf24l01ec
 
 		private void udTime_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			int n = (int)udTime.Value;
 		}
 
 		private void chkEnableAgility_CheckedChanged(object sender, System.EventArgs e)

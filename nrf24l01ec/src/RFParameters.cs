@@ -254,11 +254,9 @@ namespace nrf24l01ec {
 		}
 
 		private void udRFFrequency_Validating(object sender, System.ComponentModel.CancelEventArgs e) {
-			int frequency = (int)udRFFrequency.Value;
 		}
 
 		private void udRFPower_Validating(object sender, System.ComponentModel.CancelEventArgs e) {	
-			int rfPower = (int)udRFPower.Value;
 		}
 	}
 }

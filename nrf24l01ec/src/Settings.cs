@@ -37,14 +37,13 @@ namespace nrf24l01ec {
 
 		public void Save(string sectionKey, string entry, int val) {
 			RegistryKey rk = GetSectionKey(sectionKey, true);
-			int intVal = (int) val;
-			rk.SetValue(entry, intVal);
+			rk.SetValue(entry, val);
 			rk.Close();
 		}
 
 		public void Save(string sectionKey, string entry, byte val) {
 			RegistryKey rk = GetSectionKey(sectionKey, true);
-			int intVal = (int) val;
+			int intVal = val;
 			rk.SetValue(entry, intVal);
 			rk.Close();
 		}
@@ -89,7 +88,7 @@ namespace nrf24l01ec {
 		/// </summary>
 		public byte Get(string sectionKey, string entry, byte defaultValue) {
 			RegistryKey rk = GetSectionKey(sectionKey);	
-			int intVal = (int) defaultValue;			
+			int intVal = defaultValue;			
 			object obj = rk.GetValue(entry, intVal);
 			rk.Close();
 			intVal = (int)obj;

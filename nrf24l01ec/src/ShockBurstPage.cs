@@ -545,7 +545,7 @@ namespace nrf24l01ec
 				// pgmUpdate_ stops udNumBytes_ValueChanged from changing ReadOnly during this
 				// programmatic update.
 				pgmUpdate_ = true;
-				udNumBytes.Value = (decimal)(j);
+				udNumBytes.Value = j;
 				udNumBytes.Enabled = true;
 				pgmUpdate_ = false;
 				txtBytes.Hide();
@@ -564,7 +564,7 @@ namespace nrf24l01ec
 			int i;
 			// Boxes are locked from index 31 downward. For a length of 5, boxes 5 to 31 are
 			// read-only, and boxes 0 to 4 are editable and filled with "0" if empty.
-			for(i=0; i<(int)((decimal)32-udNumBytes.Value); i++)
+			for(i=0; i<(int)(32-udNumBytes.Value); i++)
 			{
 				payloadBytes[31-i].ReadOnly = true;
 			}
@@ -683,7 +683,7 @@ namespace nrf24l01ec
 			if(txtBytes.Text.Length >0 && txtBytes.Text.Length <= 32)
 			{
 				pgmUpdate_ = true;
-				udNumBytes.Value = (decimal)(txtBytes.Text.Length);
+				udNumBytes.Value = txtBytes.Text.Length;
 				pgmUpdate_ = false;
 				errorProvider1.SetError(txtBytes,"");
 			}
@@ -695,12 +695,10 @@ namespace nrf24l01ec
 
 		private void udAW_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			int val = (int)udAW.Value;
 		}
 
 		private void udNumBytes_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			int len = (int)udNumBytes.Value;
 		}
 		#region private members
 		

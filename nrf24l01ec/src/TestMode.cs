@@ -657,7 +657,7 @@ public class TestMode : System.Windows.Forms.Form
 		nrf24l01_.WriteRfPower((int)udPower.Value);
 
 		// Disable Enhanced Shockburst
-		nrf24l01_.WriteEnAA((byte)0);
+		nrf24l01_.WriteEnAA(0);
 		// Set Address Width = 5 bytes
 		nrf24l01_.WriteSetupAw( 5 );
 		nrf24l01_.WriteTxAddr( addressBytes, 5 );
