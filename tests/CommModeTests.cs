@@ -58,7 +58,7 @@ namespace nrf24l01ec.Tests
 		{
 			CommMode commMode = Open(fox_);
 			Ui.Get<PipeConfig[]>(commMode, "pipesConfig_")[1].isEnabled = true;
-			Ui.Click(commMode, "btnApplicaion");
+			Ui.Click(commMode, "btnApplication");
 			ApplicationLayer app = Ui.Get<ApplicationLayer>(commMode, "appLayer_");
 			Assert.Equal("Application (USB 1)", app.Text);
 			Ui.Get<CheckBox>(app, "chkPrimTx").Checked = false;

@@ -21,7 +21,7 @@ namespace nrf24l01ec
 		private System.Windows.Forms.ErrorProvider errorProvider1;
 		byte [] chTable_;
 		object [] pipeAgilityForms_;
-		int tabIndex_;
+		int selectedPipe_;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -30,23 +30,23 @@ namespace nrf24l01ec
 		private System.ComponentModel.Container components = null;
 
 		/// <summary>
-		/// pipeConfig_ must hold at least 6 entries. The channel controls and pipe tabs must exist
+		/// pipeConfig must hold at least 6 entries. The channel controls and pipe tabs must exist
 		/// before SetPipesConfig, which uses both.
 		/// </summary>
-		public ApplicationLayer(bool isPrimTx, PipeConfig [] pipeConfig_, int deviceNum)
+		public ApplicationLayer(bool isPrimTx, PipeConfig [] pipeConfig, int deviceNum)
 		{
 
 			InitializeComponent();
 
 			Text = Text + " (USB " + deviceNum + ")";
 
-			InitializeChanneltableControls();
-			AddTabPages(pipeConfig_);
+			InitializeChannelTableControls();
+			AddTabPages(pipeConfig);
 
-			SetPipesConfig(pipeConfig_,true);
+			SetPipesConfig(pipeConfig,true);
 			chkPrimTx.Checked = isPrimTx;
-			// The first tab shows the lowest enabled pipe, and tabIndex_ holds a pipe number.
-			tabIndex_ = Array.FindIndex(pipeAgilityForms_, form => form != null);
+			// The first tab shows the lowest enabled pipe, and selectedPipe_ holds a pipe number.
+			selectedPipe_ = Array.FindIndex(pipeAgilityForms_, form => form != null);
 
 			// Setting Checked raises CheckedChanged only when the value changes, so the layout is
 			// applied here as well.
@@ -205,13 +205,13 @@ namespace nrf24l01ec
 		/// <summary>
 		/// pipeAgilityForms_ is indexed by pipe number, 0 to 5, and holds null for disabled pipes.
 		/// </summary>
-		private void AddTabPages(PipeConfig [] pipeConfig_)
+		private void AddTabPages(PipeConfig [] pipeConfig)
 		{
 			pipeAgilityForms_ = new object[6];
 
 			for (int pipeIndex=0; pipeIndex<6; pipeIndex++)
 			{
-				if (pipeConfig_[pipeIndex].isEnabled)
+				if (pipeConfig[pipeIndex].isEnabled)
 				{
 					string name = "Pipe " + pipeIndex.ToString();
 					TabPage newTab = new TabPage(name); 
@@ -273,7 +273,7 @@ namespace nrf24l01ec
 			}
 		}
 
-		private void InitializeChanneltableControls()
+		private void InitializeChannelTableControls()
 		{
 			CH = new TextBox[16];
 			CHLabels = new Label[16];
@@ -346,17 +346,17 @@ namespace nrf24l01ec
 			TextBox ctrl = (TextBox) sender;
 			// Starting from the stored value means rejected input leaves the table entry
 			// unchanged.
-			byte row = chTable_[ctrl.TabIndex];
-			row = ValidateDecByteBox(ctrl,row);
+			byte channel = chTable_[ctrl.TabIndex];
+			channel = ValidateDecByteBox(ctrl,channel);
 		
 			// Values above 124 are flagged and not stored.
-			if (row > 124 || row < 0)
+			if (channel > 124 || channel < 0)
 			{
 				errorProvider1.SetError((TextBox)sender, "Please enter a value between 0 and 124 decimal");
 			}
 			else
 			{
-				chTable_[ctrl.TabIndex] = row;
+				chTable_[ctrl.TabIndex] = channel;
 			}
 		}
 
@@ -451,20 +451,20 @@ namespace nrf24l01ec
 		/// <summary>
 		/// Only enabled pipes are written; the other entries are left as they were.
 		/// </summary>
-		public void GetPipesConfig(PipeConfig [] pipeConfig_)
+		public void GetPipesConfig(PipeConfig [] pipeConfig)
 		{
 			for (int pipeIndex=0; pipeIndex<pipeAgilityForms_.GetLength(0); pipeIndex++)
 			{
 				if (pipeAgilityForms_[pipeIndex] != null)
 				{
 					PipeAgility agility = (PipeAgility)pipeAgilityForms_[pipeIndex];
-					pipeConfig_[pipeIndex].agilityTimer = (byte)agility.GetTime();
-					pipeConfig_[pipeIndex].agilityEnabled = agility.GetAgilityEnabled();
+					pipeConfig[pipeIndex].agilityTimer = (byte)agility.GetTime();
+					pipeConfig[pipeIndex].agilityEnabled = agility.GetAgilityEnabled();
 				}
 			}
 		}
 
-		private void SetPipesConfig(PipeConfig [] pipeConfig_, bool isPrimTx)
+		private void SetPipesConfig(PipeConfig [] pipeConfig, bool isPrimTx)
 		{
 
 			for (int pipeIndex=0; pipeIndex<pipeAgilityForms_.GetLength(0); pipeIndex++)
@@ -475,8 +475,8 @@ namespace nrf24l01ec
 					PipeAgility agility = (PipeAgility)pipeAgilityForms_[pipeIndex];
 
 					//set the functional interface
-					agility.SetTime(pipeConfig_[pipeIndex].agilityTimer);
-					agility.SetAgilityEnabled(pipeConfig_[pipeIndex].agilityEnabled);
+					agility.SetTime(pipeConfig[pipeIndex].agilityTimer);
+					agility.SetAgilityEnabled(pipeConfig[pipeIndex].agilityEnabled);
 				}
 			}
 			
@@ -512,12 +512,12 @@ namespace nrf24l01ec
 		}
 
 		/// <summary>
-		/// If frequency agility is on and the pipe in tabIndex_ has agility enabled, agility is
+		/// If frequency agility is on and the pipe in selectedPipe_ has agility enabled, agility is
 		/// cleared on every other pipe.
 		/// </summary>
 		private void UpdateAgilityTabs(bool updateEnable)
 		{
-			PipeAgility active = (PipeAgility)pipeAgilityForms_[tabIndex_];
+			PipeAgility active = (PipeAgility)pipeAgilityForms_[selectedPipe_];
 			bool enabled = active != null && active.GetAgilityEnabled();
 
 			if (chkFreqAgility.Checked)
@@ -530,7 +530,7 @@ namespace nrf24l01ec
 					agility.EnableAgilityCheckBox(true);
 						if (enabled)
 						{
-							if (pipeIndex != tabIndex_)
+							if (pipeIndex != selectedPipe_)
 							{
 								agility.SetAgilityEnabled(false);
 							}
@@ -542,7 +542,7 @@ namespace nrf24l01ec
 
 		private void tabControl1_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			// Runs before tabIndex_ is updated, so it acts on the tab being left.
+			// Runs before selectedPipe_ is updated, so it acts on the tab being left.
 			UpdateAgilityTabs(true);
 
 			// Controls[0] is the PipeAgility form that AddTabPages placed on each tab.
@@ -558,7 +558,7 @@ namespace nrf24l01ec
 					{
 						// Stores the pipe number, not the tab position. Tabs exist only for
 						// enabled pipes, so with only pipe 2 enabled, tab 0 maps to pipe 2.
-						tabIndex_ = pipeIndex;
+						selectedPipe_ = pipeIndex;
 						return;
 					}
 				}

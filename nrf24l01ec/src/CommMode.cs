@@ -30,7 +30,7 @@ namespace nrf24l01ec
 
 		private int rfFrequency_;
 		private int rfPower_;
-		private int tCount_;    // for checking if modeless dialog boxes are closed
+		private int openWindows_;    // for checking if modeless dialog boxes are closed
 		private int deviceNum_;   // device number of FoxUtil server 1 or 2
 		private bool freqAgility_;
 		private bool deviceIsRead_;
@@ -41,7 +41,7 @@ namespace nrf24l01ec
 		private System.Windows.Forms.Button btnDelConfig;
 		private System.Windows.Forms.ListBox listEvents;
 		private System.Windows.Forms.ImageList imageList1;
-		private System.Windows.Forms.Button btnApplicaion;
+		private System.Windows.Forms.Button btnApplication;
 		private System.Windows.Forms.Button btnLinkEngine;
 		private System.Windows.Forms.Button btnShockBurst;
 		private System.Windows.Forms.Button btnRFParams;
@@ -108,7 +108,7 @@ namespace nrf24l01ec
 			this.mnuSaveEvents = new System.Windows.Forms.MenuItem();
 			this.mnuClearEvents = new System.Windows.Forms.MenuItem();
 			this.lblEvents = new System.Windows.Forms.Label();
-			this.btnApplicaion = new System.Windows.Forms.Button();
+			this.btnApplication = new System.Windows.Forms.Button();
 			this.btnLinkEngine = new System.Windows.Forms.Button();
 			this.btnShockBurst = new System.Windows.Forms.Button();
 			this.btnRFParams = new System.Windows.Forms.Button();
@@ -209,14 +209,14 @@ namespace nrf24l01ec
 			this.lblEvents.TabIndex = 3;
 			this.lblEvents.Text = "Events:";
 			// 
-			// btnApplicaion
+			// btnApplication
 			// 
-			this.btnApplicaion.Location = new System.Drawing.Point(392, 32);
-			this.btnApplicaion.Name = "btnApplicaion";
-			this.btnApplicaion.Size = new System.Drawing.Size(160, 48);
-			this.btnApplicaion.TabIndex = 4;
-			this.btnApplicaion.Text = "Application";
-			this.btnApplicaion.Click += new System.EventHandler(this.btnApplicaion_Click);
+			this.btnApplication.Location = new System.Drawing.Point(392, 32);
+			this.btnApplication.Name = "btnApplication";
+			this.btnApplication.Size = new System.Drawing.Size(160, 48);
+			this.btnApplication.TabIndex = 4;
+			this.btnApplication.Text = "Application";
+			this.btnApplication.Click += new System.EventHandler(this.btnApplication_Click);
 			// 
 			// btnLinkEngine
 			// 
@@ -275,7 +275,7 @@ namespace nrf24l01ec
 			this.Controls.Add(this.btnRFParams);
 			this.Controls.Add(this.btnShockBurst);
 			this.Controls.Add(this.btnLinkEngine);
-			this.Controls.Add(this.btnApplicaion);
+			this.Controls.Add(this.btnApplication);
 			this.Controls.Add(this.lblEvents);
 			this.Controls.Add(this.listEvents);
 			this.Controls.Add(this.groupBox1);
@@ -311,19 +311,19 @@ namespace nrf24l01ec
 			configView.RemoveSelectedItems();
 		}
 
-		private void btnApplicaion_Click(object sender, System.EventArgs e)
+		private void btnApplication_Click(object sender, System.EventArgs e)
 		{
 			appLayer_ = new ApplicationLayer(primTx_, pipesConfig_, deviceNum_);
 			appLayer_.SetUseTimer(useTimer_);
 			appLayer_.SetTimer(timerValue_);
 			appLayer_.SetFrequencyAgility(freqAgility_);
 			appLayer_.SetChannelTable(channelTable_);
-			btnApplicaion.Enabled = false;
+			btnApplication.Enabled = false;
 			btnCommMode.Enabled = false;
 			appLayer_.Show();
 			// Counts open setting windows. Communication mode stays disabled until the timer has
 			// seen all of them closed.
-			tCount_++;
+			openWindows_++;
 			timer1.Enabled = true;
 		}
 
@@ -334,7 +334,7 @@ namespace nrf24l01ec
 			btnCommMode.Enabled = false;
 			btnLinkEngine.Enabled = false;
 			linkEngine_.Show();
-			tCount_++;
+			openWindows_++;
 			timer1.Enabled = true;
 		}
 
@@ -366,7 +366,7 @@ namespace nrf24l01ec
 			btnCommMode.Enabled = false;
 			btnShockBurst.Enabled = false;
 			shockBurst_.Show();
-			tCount_++;
+			openWindows_++;
 			timer1.Enabled = true;
 		}
 
@@ -380,7 +380,7 @@ namespace nrf24l01ec
 			btnCommMode.Enabled = false;
 			btnRFParams.Enabled = false;
 			rfParameters_.Show();
-			tCount_++;
+			openWindows_++;
 			timer1.Enabled = true;
 		}
 
@@ -543,7 +543,7 @@ namespace nrf24l01ec
 
 		private void StartCommunicationMode()
 		{
-			byte rfStatus;
+			byte regValue;
 
 			Nrf24l01 nrf24l01 = new Nrf24l01(ref fox_);
 
@@ -562,30 +562,30 @@ namespace nrf24l01ec
 			nrf24l01.WriteLNAHCURR(lnaHCurr_);
 			nrf24l01.WriteSetupAw((byte)pipesConfig_[0].addressWidth);
 
-			rfStatus = nrf24l01.ReadConfig();
+			regValue = nrf24l01.ReadConfig();
 			// Clears bits 2 and 3 (CRCO, EN_CRC) so CRC settings from an earlier setup don't carry
 			// over; other bits are kept. Example: 0x0F & 0xF3 = 0x03, then | 2 = 0x03.
-			rfStatus = (byte)(rfStatus & 0xf3);
-			rfStatus = (byte)(rfStatus | 2);      // set PWR_UP
+			regValue = (byte)(regValue & 0xf3);
+			regValue = (byte)(regValue | 2);      // set PWR_UP
 
 			if(pipesConfig_[0].crcEnabled == true)
 			{
-				rfStatus = (byte)(rfStatus | 8);        // set EN_CRC
+				regValue = (byte)(regValue | 8);        // set EN_CRC
 				if(pipesConfig_[0].crc16Bits == true)
 				{
-					rfStatus = (byte)(rfStatus | 4);    // set CRCO
+					regValue = (byte)(regValue | 4);    // set CRCO
 				}
 			}
 
 			if(primTx_ == true)
 			{
-				rfStatus = (byte)(rfStatus & 0xfe);     // set PRIM_RX to 0
+				regValue = (byte)(regValue & 0xfe);     // set PRIM_RX to 0
 			}
 			else
 			{
-				rfStatus = (byte)(rfStatus | 1);        // set PRIM_RX to 1
+				regValue = (byte)(regValue | 1);        // set PRIM_RX to 1
 			}
-			nrf24l01.WriteConfig(rfStatus);
+			nrf24l01.WriteConfig(regValue);
 
 			// A primary TX uses only pipe 0. A primary RX configures all six pipes.
 			byte n;
@@ -606,13 +606,13 @@ namespace nrf24l01ec
 				// are received.
 				nrf24l01.WriteRxAddrPn(0, pipesConfig_[0].address, pipesConfig_[0].addressWidth);
 				fox_.WriteTxPayload(pipesConfig_[0].payload, pipesConfig_[0].txPayloadLen);
-				rfStatus = pipesConfig_[0].retranDelay;
+				regValue = pipesConfig_[0].retranDelay;
 				// SETUP_RETR packs the delay into the high nibble and the counter into the low
 				// nibble. Example: delay 1, counter 3 gives 0x13. Both must be 0 to 15, or the
 				// byte cast drops delay bits and a large counter spills into the delay nibble.
-				rfStatus = (byte)(rfStatus << 4);
-				rfStatus = (byte)(rfStatus | pipesConfig_[0].retranCounter);
-				nrf24l01.WriteSetupRetr(rfStatus);
+				regValue = (byte)(regValue << 4);
+				regValue = (byte)(regValue | pipesConfig_[0].retranCounter);
+				nrf24l01.WriteSetupRetr(regValue);
 
 			}
 			else
@@ -683,7 +683,7 @@ namespace nrf24l01ec
 				btnCommMode.Text = "Start Communication Mode";
 			}
 			// Setting windows stay disabled while communication mode runs.
-			btnApplicaion.Enabled = !isCommMode_;
+			btnApplication.Enabled = !isCommMode_;
 			btnLinkEngine.Enabled = !isCommMode_;
 			btnShockBurst.Enabled = !isCommMode_;
 			btnRFParams.Enabled = !isCommMode_;
@@ -984,7 +984,7 @@ namespace nrf24l01ec
 				appLayer_.GetPipesConfig(pipesConfig_);
 				freqAgility_ = appLayer_.GetFrequencyAgility();
 				appLayer_ = null;
-				btnApplicaion.Enabled = true;
+				btnApplication.Enabled = true;
 
 				if(primTx_ == true)
 				{
@@ -999,9 +999,9 @@ namespace nrf24l01ec
 					lblEvents.Show();
 				}
 				// Keeps the count from going below zero.
-				if(tCount_ > 0)
+				if(openWindows_ > 0)
 				{
-					tCount_--;
+					openWindows_--;
 				}
 			}
 			if((linkEngine_ != null) && (linkEngine_.IsDisposed == true))
@@ -1009,18 +1009,18 @@ namespace nrf24l01ec
 				linkEngine_.GetPipesConfig(pipesConfig_);
 				linkEngine_ = null;
 				btnLinkEngine.Enabled = true;
-				if(tCount_ > 0)
+				if(openWindows_ > 0)
 				{
-					tCount_--;
+					openWindows_--;
 				}
 			}
 			if((shockBurst_ != null) && (shockBurst_.IsDisposed == true))
 			{
 				shockBurst_ = null;
 				btnShockBurst.Enabled = true;
-				if(tCount_ > 0)
+				if(openWindows_ > 0)
 				{
-					tCount_--;
+					openWindows_--;
 				}
 			}
 			if((rfParameters_ != null) && (rfParameters_.IsDisposed == true))
@@ -1034,14 +1034,14 @@ namespace nrf24l01ec
 
 				rfParameters_ = null;
 				btnRFParams.Enabled = true;
-				if(tCount_ > 0)
+				if(openWindows_ > 0)
 				{
-					tCount_--;
+					openWindows_--;
 				}
 			}
 			// Polling stops, and communication mode is allowed again, only when no setting window
 			// is open.
-			if(tCount_ == 0)
+			if(openWindows_ == 0)
 			{
 				timer1.Enabled = false;
 				btnCommMode.Enabled = true;

@@ -266,7 +266,7 @@ namespace nrf24l01ec
 		}
 
 		//==========================================================================================
-		private bool CheckHexBuf(byte[] hexBuf, uint hadr, bool isUpper)
+		private bool CheckHexBuf(byte[] hexBuf, uint haddr, bool isUpper)
 		{
 			Settings settings = new Settings();
 			// If the key is missing, the minimum is 5000. A lower image must reach 5000. An upper
@@ -274,12 +274,12 @@ namespace nrf24l01ec
 			uint minAppCodeSize = (uint)settings.Get("Settings", "MinCodeSize", 5000);
 			if(isUpper)
 			{
-				if(hadr >= minAppCodeSize)
+				if(haddr >= minAppCodeSize)
 					return(true);
 			}
 			else
 			{
-				if(hadr >= (minAppCodeSize+flashDiv))
+				if(haddr >= (minAppCodeSize+flashDiv))
 					return(true);
 			}
 			return(false);
@@ -405,7 +405,7 @@ namespace nrf24l01ec
 			try
 			{
 				byte[] hexBuf = new byte[flashSize];
-				uint i, hadr;
+				uint i, haddr;
 				bool bUpper;
 				string hexFile;
 				btnBrowse.Enabled = false;
@@ -426,8 +426,8 @@ namespace nrf24l01ec
 				// Gaps the file leaves are written and verified as 0xFF rather than zero.
 				for(i = 0; i < flashSize; i++)
 					hexBuf[i] = 0xff;
-				hadr = ReadHexFile(hexFile, hexBuf);
-				if(!CheckHexBuf(hexBuf, hadr, bUpper))
+				haddr = ReadHexFile(hexFile, hexBuf);
+				if(!CheckHexBuf(hexBuf, haddr, bUpper))
 				{
 					MessageBox.Show("No valid hex file found at the specified location");
 					// The dialog stays open for another try, so it is unlocked again.
@@ -438,8 +438,8 @@ namespace nrf24l01ec
 					return;
 				}
 				fox_.ReadLockByte();
-				FlashProgramSection(hexBuf, hadr, bUpper);
-				if(!VerifyProgramSection(hexBuf, hadr, bUpper))
+				FlashProgramSection(hexBuf, haddr, bUpper);
+				if(!VerifyProgramSection(hexBuf, haddr, bUpper))
 					throw new ApplicationException("Verification error");
 				FlashInterruptVectors(hexBuf);
 				// Setting DialogResult closes the dialog when it is shown modally.

@@ -17,7 +17,7 @@ namespace nrf24l01ec
 		private CommMode commMode_ = null;
 		private System.Windows.Forms.Button btnTestMode;
 		private System.Windows.Forms.Button btnCommMode;
-		private bool ckeckFWUpgrade_;
+		private bool checkFWUpgrade_;
 		private System.Windows.Forms.Timer timer1;
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.TextBox txtVoltage;
@@ -34,7 +34,7 @@ namespace nrf24l01ec
 			fox_ = new Fox(ref usbxDevice);
 			btnTestMode.Select();
 			txtVoltage.Text = "";
-			ckeckFWUpgrade_ = true;
+			checkFWUpgrade_ = true;
 			btnTestMode.Enabled = false;
 			btnCommMode.Enabled = false;
 			timer1.Interval = 500;
@@ -160,12 +160,12 @@ namespace nrf24l01ec
 		/// </summary>
 		private void timer1_Tick(object sender, System.EventArgs e)
 		{
-			if (ckeckFWUpgrade_)
+			if (checkFWUpgrade_)
 			{
 				// This is cleared before the check because the upgrade dialog runs a modal message
 				// loop in which this timer keeps ticking. Clearing it first stops the check from
 				// running again.
-				ckeckFWUpgrade_ = false;
+				checkFWUpgrade_ = false;
 				if (NeedUpgrade())
 				{
 					UpgradeFirmware();

@@ -66,7 +66,7 @@ namespace nrf24l01ec {
 			this.tabControl1.SelectedIndex = 0;
 			this.tabControl1.Size = new System.Drawing.Size(472, 341);
 			this.tabControl1.TabIndex = 0;
-			this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_TabIndexChanged);
+			this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
 			// 
 			// ShockBurst
 			// 
@@ -122,7 +122,7 @@ namespace nrf24l01ec {
 		/// pipes 2-5 also copy pipe 1's address. The copy happens only when a tab is selected, so a
 		/// pipe never opened keeps its loaded values.
 		/// </summary>
-		private void tabControl1_TabIndexChanged(object sender, System.EventArgs e) {
+		private void tabControl1_SelectedIndexChanged(object sender, System.EventArgs e) {
 			int curPage = tabControl1.SelectedIndex;
 			ShockBurstPage curPageObj = (ShockBurstPage) shockBurstTabs_[curPage];
 			ShockBurstPage pipe0Page = (ShockBurstPage) shockBurstTabs_[0];

@@ -965,15 +965,15 @@ public class TestMode : System.Windows.Forms.Form
 					nrf24l01_.SetCE(0);
 				}
 
-				byte config;
-				config = nrf24l01_.ReadRfSetup();
+				byte RfSetup;
+				RfSetup = nrf24l01_.ReadRfSetup();
 				if( chkLnaHcurr.Checked ){
-					config |= 1;
+					RfSetup |= 1;
 				}
 				else{
-					config &= 254;
+					RfSetup &= 254;
 				}
-				nrf24l01_.WriteRfSetup(config);
+				nrf24l01_.WriteRfSetup(RfSetup);
 
 				bCE = chkCE.Checked;
 				if( bCE ){
