@@ -6,7 +6,7 @@ using Xunit;
 namespace nrf24l01ec.Tests
 {
 	/// <summary>
-	/// Fox and Nrf24l01 on the stand-in's boards, with the calls no window makes (job 17).
+	/// Fox and Nrf24l01 on the stand-in's boards, with the calls no window makes.
 	/// </summary>
 	public class FoxTests
 	{
