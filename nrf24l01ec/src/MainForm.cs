@@ -222,19 +222,14 @@ namespace nrf24l01ec
 		{
 			FWUpgrade dlg = new FWUpgrade(ref fox_);
 			DialogResult result = dlg.ShowDialog(this);
+			dlg.Dispose();
 			if (result == DialogResult.OK)
 			{
-				dlg.Dispose();
 				System.Windows.Forms.MessageBox.Show(this, "Firmware upgrade is now finished. Please exit this\nprogram and cycle the power on the evaluation board.", "IMPORTANT", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 			else if (result == DialogResult.No)
 			{
 				System.Windows.Forms.MessageBox.Show(this, "Firmware upgrade failed. Please exit this program, cycle\nthe power on the evaluation board and try again.", "IMPORTANT", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-				dlg.Dispose();
-			}
-			else
-			{
-				dlg.Dispose();
 			}
 		}
 
