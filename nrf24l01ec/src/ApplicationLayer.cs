@@ -45,7 +45,7 @@ namespace nrf24l01ec
 
 			SetPipesConfig(pipeConfig,true);
 			chkPrimTx.Checked = isPrimTx;
-			// The first tab shows the lowest enabled pipe, and selectedPipe_ holds a pipe number.
+			// The first tab shows the lowest enabled pipe.
 			selectedPipe_ = Array.FindIndex(pipeAgilityForms_, form => form != null);
 
 			// Setting Checked raises CheckedChanged only when the value changes, so the layout is
